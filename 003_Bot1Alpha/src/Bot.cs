@@ -66,7 +66,7 @@ namespace Bot1Alpha
                     // 3. Handle actions
                     if (directionToTarget.Abs() < 45)
                     {
-                        theCurrentKeys.PushKey(KeySet.Keys.Shield);
+                        theCurrentKeys.PushKey(KeySet.Keys.HyperSpace);
                     }
                     if (fireTorpedo)
                     {

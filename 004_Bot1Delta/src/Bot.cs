@@ -263,19 +263,19 @@ namespace Bot1Delta {
 
           // Collision detection:
           if (CollisionDetection())
-            theCurrentKeys.PushKey(KeySet.THRUST);
+            theCurrentKeys.PushKey(KeySet.Keys.Thrust);
 
           // FIRE is requested only if it was not held in the last reported keys, so it is released
           // at least every other frame.
-          if (fire && !theLastPressedKeys.IsPushed(KeySet.FIRE)) {
-            theCurrentKeys.PushKey(KeySet.FIRE);
+          if (fire && !theLastPressedKeys.IsPushed(KeySet.Keys.Fire)) {
+            theCurrentKeys.PushKey(KeySet.Keys.Fire);
           }
 
           if (left)
-            theCurrentKeys.PushKey(KeySet.LEFT);
+            theCurrentKeys.PushKey(KeySet.Keys.Left);
 
           if (right)
-            theCurrentKeys.PushKey(KeySet.RIGHT);
+            theCurrentKeys.PushKey(KeySet.Keys.Right);
 
           if (thePlayfield.ShipSprite.SpeedKnown)
             LogOutput.LogDebug(this.ToString(), "Current speed: " + thePlayfield.ShipSprite.Speed);

@@ -28,7 +28,7 @@ namespace Framework1
 		
 		private MainClass(string ipAddress)
 		{
-			LogOutput.Threshold = LogOutput.Categories.InfoErrorWarning;
+			LogOutput.Threshold = LogOutput.Categories.Info;
 			LogOutput.LogInfo("Main", "Starting Framework 1");
 			
 			// Add-ons are found before the network starts, so every registered add-on receives the

@@ -324,7 +324,7 @@ namespace GLUtils
             // Clear the current matrix
             Gl.glLoadIdentity();
 
-            Gl.glDepthMask(Gl.GL_TRUE);
+            Gl.glDepthMask(true);
 
             // Clear the current buffer
             Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
@@ -333,7 +333,7 @@ namespace GLUtils
             if (theObjects.Count > 0)
             {
                 Gl.glEnable(Gl.GL_DEPTH_TEST);
-                Gl.glDepthMask(Gl.GL_TRUE);
+                Gl.glDepthMask(true);
 
                 // First, draw all background objects
                 LinkedListNode<GLObject> node = theObjects.First;
@@ -355,7 +355,7 @@ namespace GLUtils
                 } while (node != null);
 
                 Gl.glEnable(Gl.GL_DEPTH_TEST);
-                Gl.glDepthMask(Gl.GL_TRUE);
+                Gl.glDepthMask(true);
 
                 // Second, draw all normal objects that do not use alpha blending
                 node = theObjects.First;
@@ -379,7 +379,7 @@ namespace GLUtils
                 // See-through objects are still depth-tested against the solid ones but do not
                 // write depth, so they do not hide each other. This is why they must be drawn
                 // after all solid objects.
-                Gl.glDepthMask(Gl.GL_FALSE);
+                Gl.glDepthMask(false);
 
                 // Third, draw all normal objects that do use alpha blending
                 node = theObjects.First;
