@@ -39,13 +39,13 @@ namespace DataCollector
         {
             get
             {
-                // Gives -1 until ten times are queued. If the oldest and newest are 0.5 s apart,
-                // the result is 10 / 0.5 = 20.
+                // Gives -1 until ten times are queued. Ten times span nine frame intervals: if the
+                // oldest and newest are 0.5 s apart, the result is 9 / 0.5 = 18.
                 if (theFrameTimes.Count < 10) return -1.0;
                 DateTime[] frameTimes = theFrameTimes.ToArray();
                 TimeSpan diff = frameTimes[9] - frameTimes[0];
 
-                return 10.0 / (diff.TotalSeconds);
+                return 9.0 / (diff.TotalSeconds);
             }
         }
 

@@ -223,7 +223,7 @@ namespace Bot1Delta {
 
           if (target != null) {
             var target_course = CalculatePhiAndT(target, thePlayfield.ShipSprite.Position);
-            var phi = (target.Position - thePlayfield.ShipSprite.Position).Abs();
+            var phi = (target.Position - thePlayfield.ShipSprite.Position).Phi();
             if (target_course != null) {
               phi = target_course.X;
               var t = target_course.Y;
