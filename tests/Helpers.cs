@@ -45,7 +45,7 @@ namespace Framework1.Tests
 
         public static string RepositoryRoot
         {
-            get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Helpers).Assembly.Location), "..", "..")); }
+            get { return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..")); }
         }
     }
 }
