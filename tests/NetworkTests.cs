@@ -55,7 +55,7 @@ namespace Framework1.Tests
         }
 
         [Fact]
-        public void HostPlaysAGameAgainstTheStandInUntilGameOver()
+        public async Task HostPlaysAGameAgainstTheStandInUntilGameOver()
         {
             using (Process standIn = StartMono("EmulatorStandIn.exe", "--frames 120"))
             {
@@ -72,10 +72,11 @@ namespace Framework1.Tests
                     }
                     Assert.True(ended);
                     Assert.Equal(0, host.ExitCode);
-                    Assert.Contains("Using bot plugin: Bot1Delta", hostOutput.Result);
-                    Assert.Contains("Total running time", hostOutput.Result);
+                    string log = await hostOutput;
+                    Assert.Contains("Using bot plugin: Bot1Delta", log);
+                    Assert.Contains("Total running time", log);
                     // The stand-in got key sets other than the empty one.
-                    Assert.Matches(@"key sets:.* \[[A-Z]", standInOutput.Result);
+                    Assert.Matches(@"key sets:.* \[[A-Z]", await standInOutput);
                 }
             }
         }
