@@ -1,3 +1,4 @@
+using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -5,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using EmulatorStandIn;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace Framework1.Tests
@@ -48,20 +50,24 @@ namespace Framework1.Tests
 
         private static Process StartMono(string exe, string arguments)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Helpers.RepositoryRoot, "bin", exe) + "\" " + arguments);
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments);
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             return Process.Start(info);
         }
 
-        [Fact]
-        public async Task HostPlaysAGameAgainstTheStandInUntilGameOver()
+        /// <summary>
+        /// Runs the host in the folder against the stand-in's game of 120 frames and returns what
+        /// the host and then the stand-in printed.
+        /// </summary>
+        private static async Task<string[]> PlayGame(string folder)
         {
-            using (Process standIn = StartMono("EmulatorStandIn.exe", "--frames 120"))
+            string bin = Path.Combine(Helpers.RepositoryRoot, "bin");
+            using (Process standIn = StartMono(Path.Combine(bin, "EmulatorStandIn.exe"), "--frames 120"))
             {
                 Assert.Contains("listening", standIn.StandardOutput.ReadLine());
                 Task<string> standInOutput = standIn.StandardOutput.ReadToEndAsync();
-                using (Process host = StartMono("Framework1.exe", "127.0.0.1"))
+                using (Process host = StartMono(Path.Combine(folder, "Framework1.exe"), "127.0.0.1"))
                 {
                     Task<string> hostOutput = host.StandardOutput.ReadToEndAsync();
                     bool ended = host.WaitForExit(60000) && standIn.WaitForExit(10000);
@@ -72,13 +78,70 @@ namespace Framework1.Tests
                     }
                     Assert.True(ended);
                     Assert.Equal(0, host.ExitCode);
-                    string log = await hostOutput;
-                    Assert.Contains("Using bot plugin: Bot1Delta", log);
-                    Assert.Contains("Total running time", log);
-                    // The stand-in got key sets other than the empty one.
-                    Assert.Matches(@"key sets:.* \[[A-Z]", await standInOutput);
+                    return new string[] { await hostOutput, await standInOutput };
                 }
             }
+        }
+
+        [Fact]
+        public async Task HostPlaysAGameAgainstTheStandInUntilGameOver()
+        {
+            string[] logs = await PlayGame(Path.Combine(Helpers.RepositoryRoot, "bin"));
+            Assert.Contains("Plugin registered: DataCollector", logs[0]);
+            Assert.Matches(@"DataCollector\(T\d+\) - Info: FPS 1 : [0-9.]+, 10 : [0-9.]+", logs[0]);
+            Assert.Contains("Creating new thread for plugin VisualizationPlugin", logs[0]);
+            Assert.Contains("Using bot plugin: Bot1Delta", logs[0]);
+            Assert.Contains("Stopping all visualization plugins", logs[0]);
+            Assert.Contains("Total running time", logs[0]);
+            // The stand-in got key sets other than the empty one.
+            Assert.Matches(@"key sets:.* \[[A-Z]", logs[1]);
+        }
+
+        // A statistics add-on that sends a calibration and logs what the host relays to it.
+        private const string theProbe = @"
+            using Framework1;
+            public class Probe : StatisticsPluginTemplate
+            {
+                private GameCalibration theSent = new GameCalibration();
+                private int theFrames;
+                public override void UpdatePlayfield(Playfield playfield)
+                {
+                    if (++theFrames == 10)
+                    {
+                        ChangeCalibrationEventArgs e = new ChangeCalibrationEventArgs();
+                        e.calibration = theSent;
+                        OnChangeCalibration(e);
+                    }
+                }
+                public override void UpdateCalibration(GameCalibration calibration)
+                {
+                    LogOutput.LogInfo(""Probe"", ""calibration, a clone: "" + (calibration != theSent));
+                }
+                public override void UpdateBotStatus(BotStatus status)
+                {
+                    LogOutput.LogInfo(""Probe"", ""bot status "" + status);
+                }
+            }";
+
+        [Fact]
+        public async Task HostRelaysCalibrationAndBotStatusToEveryAddOn()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "Framework1.Relays");
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(Path.Combine(Helpers.RepositoryRoot, "bin")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+            CompilerParameters options = new CompilerParameters(new string[] {
+                Path.Combine(folder, "Framework1.exe"), Path.Combine(folder, "OutputUtils.dll") },
+                Path.Combine(folder, "Probe.dll"));
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options, theProbe);
+            Assert.Empty(compiled.Errors);
+
+            string log = (await PlayGame(folder))[0];
+            Assert.Contains("Plugin registered: StatisticsPlugin", log);
+            Assert.Contains("Probe(T", log);
+            Assert.Contains("calibration, a clone: True", log);
+            Assert.Contains("bot status Status: Number of targets", log);
+            Directory.Delete(folder, true);
         }
     }
 }
