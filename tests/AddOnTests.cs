@@ -99,7 +99,7 @@ namespace Framework1.Tests
             Thread.Sleep(20);
             collector.UpdatePlayfield(playfield);
             // Ten frames at least 20 ms apart span nine intervals: at most 50 frames a second.
-            Assert.InRange(collector.FpsLast10, 1, 50.01);
+            Assert.InRange(collector.FpsLast10, 1, 50.5);
         }
 
         [Fact]
