@@ -97,9 +97,12 @@ namespace Framework1.Tests
             Assert.Matches(@"key sets:.* \[[A-Z]", logs[1]);
         }
 
-        // A statistics add-on that sends a calibration and logs what the host relays to it.
+        // A statistics add-on that sends a calibration and logs what the host relays to it, after
+        // two types that cannot be created.
         private const string theProbe = @"
             using Framework1;
+            public class Generic<T> { }
+            public class Throwing { public Throwing() { throw new System.Exception(""no""); } }
             public class Probe : StatisticsPluginTemplate
             {
                 private GameCalibration theSent = new GameCalibration();

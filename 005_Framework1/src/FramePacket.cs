@@ -153,8 +153,7 @@ namespace Framework1
                 string output = "";
                 for (int i = 0; i < theFrameLength; ++i)
                 {
-                    // Unlike the constructor, this scan steps one word at a time, so the second
-                    // word of a vector can be read as an opcode.
+                    // Like the constructor, this scan skips the second word of a two-word opcode.
                     ObCodes code = GetObCode(i);
 
                     if (code == ObCodes.JSRL)
@@ -165,6 +164,8 @@ namespace Framework1
                             output += GetCharacter(i);
                         }
                     }
+                    if ((ushort) code <= 0xA000)
+                        ++i;
                     if (code == ObCodes.HALT)
                         i = theFrameLength;
                 }
@@ -440,8 +441,8 @@ namespace Framework1
                 int scale = (t1 & 0xF000) >> 12;
                 LogOutput.LogDebug("FramePacket", "scale: " + scale + ", gsf: " + gsf + " => " + (1 << (9 - scale)) );
                 scale += gsf;
-                scale %= 8;
-                // The divisor is 2^(9 - (opcode scale + gsf) mod 8); e.g. scale 6 with gsf 1 gives
+                scale %= 16;
+                // The divisor is 2^(9 - (opcode scale + gsf) mod 16); e.g. scale 6 with gsf 1 gives
                 // 2^2, so 400 becomes 100.
                 output[0] = output[0]/(1 << ((9 - scale) & 0x1F));
                 output[1] = output[1] / (1 << ((9 - scale) & 0x1F));

@@ -129,6 +129,10 @@ namespace Framework1
 					  			{
 					  		  		LogOutput.LogDebug("Main.Plugin", "No standard constructor of '" + tp.Name + "' found. Skipping type");
 					  			}
+					  			catch (Exception e)
+					  			{
+					  		  		LogOutput.LogWarning("Main.Plugin", "Cannot create '" + tp.Name + "': " + e.GetBaseException().Message + ". Skipping type");
+					  			}
 				  			}
 				  		}
 					}

@@ -21,7 +21,7 @@ namespace Framework1
         // Event for the FrameReceived Event
         public event FrameReceivedEventHandler FrameReceived;
         // MayRun Flag
-        private bool theMayRun = true;
+        private volatile bool theMayRun = true;
         // The current keys set
         private KeySet theCurrentKeys = new KeySet();
 
@@ -103,6 +103,7 @@ namespace Framework1
                     LogOutput.LogError("Network", "Exception: " + e.Message);
                 }
             }
+            theSocket.Close();
         }
 
         /// <summary>

@@ -78,8 +78,9 @@ namespace GLUtils
 
             // Create a new bitmap
             Bitmap b = new Bitmap(128, 128);
-            Graphics bg = Graphics.FromImage(b);
-            bg.FillRectangle(new SolidBrush(Color.White), 0, 0, b.Width, b.Height);
+            using (Graphics bg = Graphics.FromImage(b))
+            using (SolidBrush white = new SolidBrush(Color.White))
+                bg.FillRectangle(white, 0, 0, b.Width, b.Height);
 
             // Lock bits
             BitmapData bmpdata;

@@ -54,13 +54,16 @@ public static class LogOutput
     {
         // Setting an existing module's threshold again overwrites it rather than throwing on a
         // duplicate key.
-        if (theModuleThresholds.ContainsKey(module))
+        lock (theModuleThresholds)
         {
-            theModuleThresholds[module] = threshold;
-        }
-        else
-        {
-            theModuleThresholds.Add(module, threshold);
+            if (theModuleThresholds.ContainsKey(module))
+            {
+                theModuleThresholds[module] = threshold;
+            }
+            else
+            {
+                theModuleThresholds.Add(module, threshold);
+            }
         }
     }
 
@@ -70,15 +73,18 @@ public static class LogOutput
     /// </summary>
     public static void RemoveModuleThreshold(string module)
     {
-        if (theModuleThresholds.ContainsKey(module))
+        lock (theModuleThresholds)
         {
-            theModuleThresholds.Remove(module);
-        }
-        else
-        {
-            // The missing module is reported as an error under the "LogOutput" module, so it shows
-            // only if that module's threshold or the global one allows errors.
-            LogError("LogOutput", "No threshold specified for module " + module);
+            if (theModuleThresholds.ContainsKey(module))
+            {
+                theModuleThresholds.Remove(module);
+            }
+            else
+            {
+                // The missing module is reported as an error under the "LogOutput" module, so it
+                // shows only if that module's threshold or the global one allows errors.
+                LogError("LogOutput", "No threshold specified for module " + module);
+            }
         }
     }
 
@@ -160,21 +166,24 @@ public static class LogOutput
     {
         if (module != null)
         {
-            if (theModuleThresholds.ContainsKey(module))
+            lock (theModuleThresholds)
             {
-                // A module's own threshold replaces the global one entirely, so a module set to
-                // Debug prints debug output even when the global threshold is Error, and a module
-                // set to Silence prints nothing.
-                if (category <= theModuleThresholds[module])
+                if (theModuleThresholds.ContainsKey(module))
                 {
-                    // The hash code of the current Thread object stands in as the thread tag, so
-                    // messages from different threads of one module can be told apart.
+                    // A module's own threshold replaces the global one entirely, so a module set
+                    // to Debug prints debug output even when the global threshold is Error, and a
+                    // module set to Silence prints nothing.
+                    if (category <= theModuleThresholds[module])
+                    {
+                        // The hash code of the current Thread object stands in as the thread tag,
+                        // so messages from different threads of one module can be told apart.
+                        Console.Write(module + "(T" + Thread.CurrentThread.GetHashCode() + ") - " + message + "\n");
+                    }
+                }
+                else if (category <= theThreshold)
+                {
                     Console.Write(module + "(T" + Thread.CurrentThread.GetHashCode() + ") - " + message + "\n");
                 }
-            }
-            else if (category <= theThreshold)
-            {
-                Console.Write(module + "(T" + Thread.CurrentThread.GetHashCode() + ") - " + message + "\n");
             }
         }
         else
