@@ -38,8 +38,8 @@ namespace Framework1.Tests
             Assert.Equal("GAME 0VER", f.StringOnScreen);
             Assert.Equal(42, f.FrameNo);
             Assert.Equal(7, f.Ping);
-            Assert.Contains("Ship! phi", f.Disassable());
-            Assert.Contains("Character: G", f.Disassable());
+            Assert.Contains("Ship! phi", f.Disassemble());
+            Assert.Contains("Character: G", f.Disassemble());
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Framework1
         private int theRemainingLives;
         private byte[] theVectorRam = new  byte[2*theFrameLength];
         private int[] theGlobalScale = new int[theFrameLength];
-        private ushort[] theVectorRam2 = new ushort[theFrameLength];
+        private ushort[] theVectorRamWords = new ushort[theFrameLength];
 
         // the Candidate lists that are filled
         private List<Candidate> theAsteroidCandidates = new List<Candidate>();
@@ -32,7 +32,7 @@ namespace Framework1
             for (int idx = 0; idx < theFrameLength; ++idx)
             {
                 // Words are little-endian: bytes 0x34, 0xE2 give 0xE234.
-                theVectorRam2[idx] = (ushort) (array[2 * idx] + array[2 * idx + 1] * 0x100);
+                theVectorRamWords[idx] = (ushort) (array[2 * idx] + array[2 * idx + 1] * 0x100);
                 // theVectorRam copies only the first 513 raw bytes and is not read anywhere else
                 // in this class.
                 theVectorRam[idx] = array[idx];
@@ -88,7 +88,7 @@ namespace Framework1
                 }
                 // Opcodes up to LABS are two words long, so the second word is skipped; JSRL,
                 // JMPL, HALT and the rest are one word.
-                if ((ushort) code <= 0xA000)
+                if (code <= ObCodes.LABS)
                     ++idx;
                 // HALT ends the display list; setting idx past the end stops the loop.
                 if ((code == ObCodes.HALT))
@@ -139,7 +139,7 @@ namespace Framework1
                 // Index theFrameLength (513) passes this check and then throws
                 // IndexOutOfRangeException from the array rather than this message.
                 if (i <= theFrameLength)
-                    return theVectorRam2[i];
+                    return theVectorRamWords[i];
                 else
                     throw new System.Exception("FramePacket index out of bounds: " +
                         i + " (max is " + theFrameLength);
@@ -164,7 +164,7 @@ namespace Framework1
                             output += GetCharacter(i);
                         }
                     }
-                    if ((ushort) code <= 0xA000)
+                    if (code <= ObCodes.LABS)
                         ++i;
                     if (code == ObCodes.HALT)
                         i = theFrameLength;
@@ -195,7 +195,7 @@ namespace Framework1
         /// Produces a debug listing of the display list; the cycle count is the number of
         /// instructions visited up to HALT.
         /// </summary>
-        public string Disassable()
+        public string Disassemble()
         {
             string returnString = "[ VectorRam Disassbeled: " + (int)FrameNo + ", Ping: " + (int)Ping;
             int cycles = 0;
@@ -203,7 +203,7 @@ namespace Framework1
             int currentShipAddress = -1;
             for (int i = 0; i < theFrameLength; ++i)
             {
-                ushort tempU = theVectorRam2[i];
+                ushort tempU = theVectorRamWords[i];
                 returnString += "\n" + i + "\t" + tempU.ToString("X");
                 ObCodes code = GetObCode(i);
                 returnString += "\t" + code.ToString();
@@ -245,7 +245,7 @@ namespace Framework1
                     }
                     returnString += " )";
                 }
-                if ((ushort)code <= 0xA000)
+                if (code <= ObCodes.LABS)
                     ++i;
                 if ((code == (ObCodes.HALT)))
                     i = theFrameLength;

@@ -193,7 +193,7 @@ namespace Framework1
 				// A packet that fails to parse leaves the previous frame and objects in place.
 				theFrame = new FramePacket(packet);
 				LogOutput.LogDebug("Playfield", "retrieved packet  : \n" + theFrame.ToString() );
-				LogOutput.LogDebug("Playfield", "disassebled packet: \n" + theFrame.Disassable() );
+				LogOutput.LogDebug("Playfield", "disassebled packet: \n" + theFrame.Disassemble() );
 				InterpretScreen();
 				LogOutput.LogInfo("Playfield", this.ToString() );
 			}
@@ -220,7 +220,7 @@ namespace Framework1
 		private void InterpretScreen()
 		{
 		    // 1. Loop over all asteroid candidates and match them against the old asteroid from the last frame
-			List<Asteroid> nw_asteroids = new List<Asteroid>();
+			List<Asteroid> newAsteroids = new List<Asteroid>();
 			// Counts candidates that got a fresh object in this frame.
 			int nNotMatched = 0;
 			foreach(FramePacket.Candidate c in theFrame.AsteroidCandidates)
@@ -238,7 +238,7 @@ namespace Framework1
 						// and last position when it succeeds.
 						if (foundMatch = a.Match(c))
 						{
-							nw_asteroids.Add(a);
+							newAsteroids.Add(a);
 						}
 					}
 				}
@@ -250,22 +250,22 @@ namespace Framework1
 					// Type is fixed at creation; matched asteroids keep the type from when they
 					// were first seen.
 					a.Type = theFrame.GetAsteroidClass(c);
-					nw_asteroids.Add(a);
+					newAsteroids.Add(a);
 					nNotMatched++;
 				}
 			}
 			if (nNotMatched > 0)
 			{
-				LogOutput.LogInfo("Playfield", nNotMatched + "Asteroids notMatched, " + nw_asteroids.Count + " updated");
+				LogOutput.LogInfo("Playfield", nNotMatched + "Asteroids notMatched, " + newAsteroids.Count + " updated");
 			}
-			// clear() does not free the memory of the objects, because they can also be referenced by nw_asteroids
+			// clear() does not free the memory of the objects, because they can also be referenced by newAsteroids
 			theAsteroids.Clear();
 			// Asteroids that matched no candidate are dropped here, so an object missing for one
 			// frame loses its speed history.
-			theAsteroids = nw_asteroids;
+			theAsteroids = newAsteroids;
 			
 		    // 2. Loop over all shot candidates and match them against the old shots from the last frame
-			List<Shot> nw_shots = new List<Shot>();
+			List<Shot> newShots = new List<Shot>();
 			nNotMatched = 0;
 			foreach(FramePacket.Candidate c in theFrame.ShotCandidates)
 			{
@@ -279,7 +279,7 @@ namespace Framework1
 					{
 						if (foundMatch = s.Match(c))
 						{
-							nw_shots.Add(s);
+							newShots.Add(s);
 						}
 					}
 				}
@@ -287,18 +287,18 @@ namespace Framework1
 				if (!foundMatch)
 				{
 					Shot s = new Shot(c);
-					nw_shots.Add(s);
+					newShots.Add(s);
 					nNotMatched++;
 				}
 			}
 			if (nNotMatched > 0)
 			{
-				LogOutput.LogInfo("Playfield", nNotMatched + " Shots notMatched, " + nw_shots.Count + " updated");
+				LogOutput.LogInfo("Playfield", nNotMatched + " Shots notMatched, " + newShots.Count + " updated");
 			}
 			
-			// clear() does not free the memory of the objects, because they can also be referenced by nw_shots
+			// clear() does not free the memory of the objects, because they can also be referenced by newShots
 			theShots.Clear();
-			theShots = nw_shots;
+			theShots = newShots;
 			
 		    // 3. Save the saucer arriving in the new frame
 			if (theFrame.SaucerCandidates.Count == 1)
