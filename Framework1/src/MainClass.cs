@@ -68,7 +68,7 @@ namespace Framework1
 				Environment.Exit(1);
 			}
 			
-			MainClass main = new MainClass(args[0]);
+			new MainClass(args[0]);
 		}
 
 		/// <summary>
@@ -97,10 +97,10 @@ namespace Framework1
 			  			LogOutput.LogDebug("Main.Plugin", "Checking file: " + assemblyName);
 						// Loading by name rather than path relies on the file sitting in the
 						// application base directory.
-						Assembly ass = Assembly.Load(assemblyName);
+						Assembly assembly = Assembly.Load(assemblyName);
 						
 				  		LogOutput.LogDebug("Main.Plugin", "Checking assembly: " + assemblyName);
-				  		foreach( Type tp in ass.GetTypes() )
+				  		foreach( Type tp in assembly.GetTypes() )
 				  		{
 				  			LogOutput.LogDebug("Main.Plugin", "Checking type: " + tp.Name);
 				  			
