@@ -5,7 +5,7 @@ namespace Bot1Alpha
 {
     public class Bot : BotPluginTemplate
     {
-        Framework1.Playfield thePlayfield;
+        Playfield thePlayfield;
         KeySet theCurrentKeys = new KeySet();
 
         public Bot()

@@ -96,14 +96,14 @@ namespace Bot1Delta {
           // Counts how often the asteroid can cross the 1023 by 767 field within 300 frames, plus
           // one for the unwrapped case. Example: a speed of 4 in X gives ceil(1200/1023) + 1 = 3
           // copies of the ship.
-          int nx = (int) Math.Ceiling(Math.Abs(target.Speed.X) * N_COLLISION_PREDETECTION_FRAMES / 1023.0) + 1;
-          int ny = (int) Math.Ceiling(Math.Abs(target.Speed.Y) * N_COLLISION_PREDETECTION_FRAMES / 767.0) + 1;
+          int nx = (int) Math.Ceiling(Math.Abs(target.Speed.X) * N_COLLISION_PREDETECTION_FRAMES / Playfield.WORLD_WIDTH) + 1;
+          int ny = (int) Math.Ceiling(Math.Abs(target.Speed.Y) * N_COLLISION_PREDETECTION_FRAMES / Playfield.WORLD_HEIGHT) + 1;
 
           for (int i_x = 0; i_x < nx; i_x++) {
             for (int i_y = 0; i_y < ny; i_y++) {
               // The ship is copied by whole field sizes in the direction of motion, so an asteroid
               // that reaches the ship only after wrapping still counts.
-              var ship_virt_pos = thePlayfield.ShipSprite.Position + new Point2D(i_x * 1023.0 * Math.Sign(target.Speed.X), i_y * 767.0 * Math.Sign(target.Speed.Y));
+              var ship_virt_pos = thePlayfield.ShipSprite.Position + new Point2D(i_x * Playfield.WORLD_WIDTH * Math.Sign(target.Speed.X), i_y * Playfield.WORLD_HEIGHT * Math.Sign(target.Speed.Y));
 
               // t is the frame of closest approach: the ship offset projected onto the velocity,
               // divided by |v|². distance is the miss distance at that frame.
@@ -153,16 +153,16 @@ namespace Bot1Delta {
             // Check if speed of the object is known
             if (asteroid.SpeedKnown) { 
               // check for collisiocn-course and tag all asteroids as either target or collision-course: 
-              var t_collision_courcse = CollisionCourse(asteroid);
-              if (t_collision_courcse != -1) {
+              var t_collision_course = CollisionCourse(asteroid);
+              if (t_collision_course != -1) {
                 status.Targets2.Add(asteroid);
               
                 // The collision-course asteroid with the smallest t wins. Once one is chosen,
                 // delta_t >= 0 blocks the heading-based choice below.
-                if (t_collision_courcse < delta_t || delta_t < 0) {
+                if (t_collision_course < delta_t || delta_t < 0) {
                   LogOutput.LogDebug(this.ToString(), "Targetting asteroid on collision course");
                 
-                  delta_t = t_collision_courcse;
+                  delta_t = t_collision_course;
                   target = asteroid;
 
                   status.Targets1.Add(asteroid);
@@ -286,7 +286,7 @@ namespace Bot1Delta {
         else
           LogOutput.LogDebug(this.ToString(), "Calculationd done in  " + (DateTime.Now-start_time).TotalMilliseconds +" ms");
         ChangeKeysEventArgs changeKeyEvent = new ChangeKeysEventArgs();
-        changeKeyEvent.keys = (KeySet) theCurrentKeys.Clone();
+        changeKeyEvent.keys = theCurrentKeys.Clone();
         LogOutput.LogDebug(this.ToString(), "Demanding keys: " + changeKeyEvent.keys);
         OnChangeKeys(changeKeyEvent);
 
