@@ -261,16 +261,16 @@ namespace GLUtils
         public virtual void Animate(Random rnd)
         {
             // Calculate time elapsed since last update
-            float ms = (float)(0.001 * (DateTime.Now - theLastUpdate).TotalMilliseconds);
+            float seconds = (float)(0.001 * (DateTime.Now - theLastUpdate).TotalMilliseconds);
 
             // Calculate the change in position
-            Vector3 change = ms * Speed;
+            Vector3 change = seconds * Speed;
 
             // Move the object
             thePosition += change;
 
             // Rotate the object
-            theRotation += ms * RotationSpeed;
+            theRotation += seconds * RotationSpeed;
 
             // The timestamp is read again instead of reusing the earlier value, so the short gap
             // between the two reads is never counted.

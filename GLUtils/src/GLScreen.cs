@@ -34,7 +34,7 @@ namespace GLUtils
         }
 
         #region Texturehandling
-        private static int theEmptyTextureAdress = -1;
+        private static int theEmptyTextureAddress = -1;
 
         /// <summary>
         /// Gets the memory address, given the name of the texture
@@ -46,7 +46,7 @@ namespace GLUtils
             // An empty name and "empty" both map to the generated white texture, which is -1 until
             // LoadTextures has run. A null name falls through to the search and finds no match.
             if ((textureName == "") || (textureName == "empty"))
-                return theEmptyTextureAdress;
+                return theEmptyTextureAddress;
 
             int index = -1;
 
@@ -74,7 +74,7 @@ namespace GLUtils
             LogOutput.LogDebug("GLScreen", "Creating empty texture");
 
             // Generate the id for the empty texture
-            Gl.glGenTextures(1, out theEmptyTextureAdress);
+            Gl.glGenTextures(1, out theEmptyTextureAddress);
 
             // Create a new bitmap
             Bitmap b = new Bitmap(128, 128);
@@ -91,7 +91,7 @@ namespace GLUtils
             bmpdata = b.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
             
             // Map the memory block of the texture
-            Gl.glBindTexture(Gl.GL_TEXTURE_2D, theEmptyTextureAdress);
+            Gl.glBindTexture(Gl.GL_TEXTURE_2D, theEmptyTextureAddress);
             // The upload assumes rows are tightly packed. A 128-pixel row is 384 bytes, so the
             // default 4-byte alignment of GL matches the bitmap stride.
             Gl.glTexImage2D(
@@ -154,9 +154,9 @@ namespace GLUtils
         /// </summary>
         public static void UnbindTexture()
         {
-            if (theEmptyTextureAdress != -1)
+            if (theEmptyTextureAddress != -1)
             {
-                Gl.glBindTexture(Gl.GL_TEXTURE_2D, theEmptyTextureAdress);
+                Gl.glBindTexture(Gl.GL_TEXTURE_2D, theEmptyTextureAddress);
                 Gl.glColor3f(1, 1, 1);
             }
         }
@@ -209,7 +209,7 @@ namespace GLUtils
 
             LogOutput.LogDebug("GLScreen", "Initializing display mode");
             // A depth buffer is requested here because DrawScene depends on depth testing.
-            Glut.glutInitDisplayMode(Tao.FreeGlut.Glut.GLUT_DOUBLE | Tao.FreeGlut.Glut.GLUT_DEPTH);
+            Glut.glutInitDisplayMode(Glut.GLUT_DOUBLE | Glut.GLUT_DEPTH);
 
             LogOutput.LogDebug("GLScreen", "Initializing window size");
             Glut.glutInitWindowSize(theWidth, theHeight);
@@ -274,7 +274,7 @@ namespace GLUtils
                 height = 1;
 
             // Calculate ratio to (re)size window
-            double ratio = (double)width / (double)height;
+            double ratio = (double)width / height;
 
             // Set new dimentions of the window
             Gl.glViewport(0, 0, width, height);
